@@ -1,0 +1,6 @@
+namespace telmeRex.PostgreSQL.Restaurant.Models;
+
+public enum Role
+{
+    Manager,
+}

@@ -1,0 +1,10 @@
+namespace telmeRex.PostgreSQL.Restaurant.Helpers;
+
+public class S3Settings
+{
+    public string Bucket { get; init; } = string.Empty;
+    public string Region { get; init; } = string.Empty;
+    public string ServiceUrl { get; init; } = string.Empty;
+    public string AccessKey { get; init; } = string.Empty;
+    public string SecretKey { get; init; } = string.Empty;
+}
