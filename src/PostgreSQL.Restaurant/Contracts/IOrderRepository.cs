@@ -48,7 +48,7 @@ public interface IOrderRepository
     Task<int> ClearDraftOrdersAsync(int limit, int olderThan, CancellationToken stoppingToken = default);
     Task<List<IGrouping<Guid, Order>>> GetUpdatedZoneOrdersAsync(DateTime lastZoneUpdated, CancellationToken stoppingToken = default);
 
-    Task<Dictionary<Guid, IEnumerable<(string dishId, int count)>>> SelectPositionsGroupedByCreatedOrdersAsync(
+    Task<Dictionary<Guid, IEnumerable<(string DishTitle, int DishPrice)>>> SelectPositionsGroupedByCreatedOrdersAsync(
         IEnumerable<Guid> menuIds,
         CancellationToken stoppingToken = default);
 

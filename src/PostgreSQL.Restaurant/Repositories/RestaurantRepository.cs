@@ -429,6 +429,35 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
             return restaurants;
         }
 
+        public Task<int> UpdateAverageRatingAsync(DateTime lastUpdated, CancellationToken ct = default)
+        {
+            return _context.Restaurant
+                .Where(x => x.Ratings.Any(r => r.CreatedAt >= lastUpdated || r.UpdatedAt >= lastUpdated))
+                .ExecuteUpdateAsync(x => x
+                    .SetProperty(r => r.AvgRating, r => (float)r.Ratings.Average(v => v.Value)), ct);
+        }
+
+        public Task<int> UpdateAveragePriceAsync(DateTime lastUpdated, DateTime dateFrom, CancellationToken ct = default)
+        {
+            var menus = _context.Menu
+                .Where(m => !m.IsDeleted && m.IsActive && m.DateFrom <= dateFrom && (m.DateTo == null || m.DateTo > dateFrom));
+
+            return _context.Restaurant
+                .Where(r => menus.Any(m => m.RestaurantId == r.Id
+                                           && (m.UpdatedAt >= lastUpdated
+                                               || m.Categories.Any(c => c.DishCategories.Any(dc => dc.Dish.UpdatedAt >= lastUpdated)))))
+                .ExecuteUpdateAsync(x => x
+                    .SetProperty(r => r.AvgPrice, r => (int)Math.Round(_context.Dish
+                        .Where(d => !d.IsDeleted && !d.IsHidden && !d.IsAddition
+                                    && d.DishCategories.Any(dc => !dc.IsDeleted && !dc.Category.IsDeleted
+                                        && dc.Category.MenuId == menus
+                                            .Where(m => m.RestaurantId == r.Id)
+                                            .OrderByDescending(m => m.DateFrom)
+                                            .Select(m => m.Id)
+                                            .FirstOrDefault()))
+                        .Average(d => (double?)d.Price) ?? 0)), ct);
+        }
+
         public async Task<IReadOnlyCollection<IntegrationRestaurantSettings>> SelectStopListSyncSettingsAsync(CancellationToken cancellationToken = default)
         {
             return await SelectSyncSettingsAsync(
@@ -467,7 +496,7 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 .Select(gr => new IntegrationRestaurantSettings
                 {
                     IntegrationType = gr.Key,
-                    RestaurantIds = gr.Select(x => x.Id).ToList(),
+                    RestaurantIds = gr.Select(x => x.RestaurantId).ToList(),
                     Settings = gr.FirstOrDefault().ApiDeliverySettings,
                 })
                 .ToArrayAsync(cancellationToken);

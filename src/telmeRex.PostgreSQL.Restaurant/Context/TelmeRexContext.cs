@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 using telmeRex.Models.Promo.Common;
 using telmeRex.PostgreSQL.Restaurant.Interceptors;
 using telmeRex.PostgreSQL.Restaurant.Models;
@@ -54,6 +55,7 @@ public class TelmeRexContext : DbContext
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
         optionsBuilder.AddInterceptors(SkipLockedInterceptorInstance);
+        optionsBuilder.UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking);
 
         if (!optionsBuilder.IsConfigured)
         {
@@ -61,6 +63,12 @@ public class TelmeRexContext : DbContext
                 "Host=localhost;Port=5432;Database=telmerex_delivery;Username=username;Password=password",
                 x => x.UseNetTopologySuite());
         }
+    }
+
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Conventions.Remove(typeof(NonNullableReferencePropertyConvention));
+        configurationBuilder.Conventions.Remove(typeof(NonNullableNavigationConvention));
     }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)

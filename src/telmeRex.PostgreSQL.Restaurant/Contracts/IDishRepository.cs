@@ -23,5 +23,5 @@ public interface IDishRepository
     Task<bool> DeleteDishImageAsync(Dish dish);
     Task<bool> IsValidCategoriesDishesScheduleAsync(IEnumerable<Guid> dishesIds, DateTime dateTime);
     Task<int> SetHideAsync(Guid menuId, IReadOnlyCollection<string> codes, bool isHide, CancellationToken ct);
-    Task<HashSet<(string DishCode, int Price)>> SelectActiveDishPricesAsync(Guid menuId, CancellationToken cancellationToken = default);
+    Task<HashSet<(string Title, int Price)>> SelectActiveDishPricesAsync(Guid menuId, CancellationToken cancellationToken = default);
 }

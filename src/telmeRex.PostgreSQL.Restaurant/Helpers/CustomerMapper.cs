@@ -154,11 +154,11 @@ public static class CustomerMapper
         && (!s.DateTo.HasValue || s.DateTo.Value.Date >= dt.Date))),
       IsActive = x.IsActive,
       Settings = x.Settings,
-      MinDeliveryTime = deliveryType is DeliveryType.TakeAway
+      MinDeliveryTime = deliveryType == DeliveryType.TakeAway
         ? x.TakeAwaySettings.TakeAwayPreparationTime
         : x.Zones.Where(z => !z.IsDeleted && z.Coordinates.Intersects(point)).OrderBy(z => z.DeliveryTime).ThenBy(z => z.MinOrderSum).Select(z => z.DeliveryTime).First(),
       AvgRating = x.AvgRating,
-      MinOrderSum = deliveryType is DeliveryType.TakeAway
+      MinOrderSum = deliveryType == DeliveryType.TakeAway
         ? x.TakeAwaySettings.TakeAwayMinOrderSum
         : x.Zones.Where(z => !z.IsDeleted && z.Coordinates.Intersects(point)).OrderBy(z => z.DeliveryTime).ThenBy(z => z.MinOrderSum).Select(z => z.MinOrderSum).First(),
       AvgPrice = x.AvgPrice,
@@ -202,10 +202,10 @@ public static class CustomerMapper
       Name = x.Title,
       Address = x.Address,
       Kitchens = x.Kitchens,
-      MinDeliveryTime = deliveryType is DeliveryType.TakeAway
+      MinDeliveryTime = deliveryType == DeliveryType.TakeAway
         ? x.TakeAwaySettings.TakeAwayPreparationTime
         : x.Zones.Where(z => !z.IsDeleted && z.Coordinates.Intersects(point)).OrderBy(z => z.DeliveryTime).ThenBy(z => z.MinOrderSum).Select(z => z.DeliveryTime).First(),
-      MinOrderSum = deliveryType is DeliveryType.TakeAway
+      MinOrderSum = deliveryType == DeliveryType.TakeAway
         ? x.TakeAwaySettings.TakeAwayMinOrderSum
         : x.Zones.Where(z => !z.IsDeleted && z.Coordinates.Intersects(point)).OrderBy(z => z.DeliveryTime).ThenBy(z => z.MinOrderSum).Select(z => z.MinOrderSum).First(),
       AvgPrice = x.AvgPrice,

@@ -241,6 +241,18 @@ public class DishRepository: IDishRepository
         return await PagedList<CustomerDishDto>.CreateAsync(dishes, filter.Page, filter.Count);
     }
 
+    /// <inheritdoc />
+    public Task<int> SetHideAsync(Guid menuId, IReadOnlyCollection<string> codes, bool isHide, CancellationToken ct)
+    {
+        return _context.Dish!
+            .Where(x => !x.IsDeleted
+                        && codes.Contains(x.Code)
+                        && x.DishCategories.Any(dc => dc.Category.MenuId == menuId))
+            .ExecuteUpdateAsync(x => x
+                .SetProperty(d => d.IsHidden, isHide)
+                .SetProperty(d => d.UpdatedAt, DateTime.UtcNow), ct);
+    }
+
     public async Task<HashSet<(string Title, int Price)>> SelectActiveDishPricesAsync(
         Guid menuId,
         CancellationToken cancellationToken = default)

@@ -108,7 +108,7 @@ public class MenuRepository : IMenuRepository
                 {
                     Menu = menu,
                     Title = item.Category,
-                    DishCategories = new(),
+                    DishCategories = new HashSet<DishCategory>(),
                 };
                 
                 menuCategories.Add(item.Category, category);
@@ -160,6 +160,20 @@ public class MenuRepository : IMenuRepository
             .FirstOrDefaultAsync(cancellationToken);
 
         return menu;
+    }
+
+    public Task<int> UpdateAveragePriceAsync(DateTime lastUpdated, DateTime dateFrom, CancellationToken ct = default)
+    {
+        return _context.Menu
+            .Where(m => !m.IsDeleted && m.IsActive && m.DateFrom <= dateFrom && (m.DateTo == null || m.DateTo > dateFrom)
+                        && (m.UpdatedAt >= lastUpdated
+                            || m.Categories.Any(c => c.DishCategories.Any(dc => dc.Dish.UpdatedAt >= lastUpdated))))
+            .ExecuteUpdateAsync(x => x
+                .SetProperty(m => m.AvgPrice, m => (int)Math.Round(_context.Dish
+                    .Where(d => !d.IsDeleted && !d.IsHidden && !d.IsAddition
+                                && d.DishCategories.Any(dc =>
+                                    !dc.IsDeleted && !dc.Category.IsDeleted && dc.Category.MenuId == m.Id))
+                    .Average(d => (double?)d.Price) ?? 0)), ct);
     }
 
     public async Task<List<Menu>> SelectActiveMenusAsync(IReadOnlyCollection<Guid> restaurantIds, CancellationToken cancellationToken)

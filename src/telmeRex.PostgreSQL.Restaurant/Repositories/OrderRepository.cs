@@ -80,7 +80,7 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 }).ToHashSet(),
                 Persons = model.Persons,
                 AddressDetails = model.AddressDetails,
-                IsTakeAway = model.DeliveryType == DeliveryType.SelfService,
+                IsTakeAway = model.DeliveryType == DeliveryType.TakeAway,
             };
             order.OrderStatuses.Add(status);
 
@@ -170,7 +170,7 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                         .SetProperty(o => o.UpdatedAt, DateTime.UtcNow),
                         stoppingToken);
 
-                await _context.OrderStatuses.AddRangeAsync(
+                await _context.OrderStatus.AddRangeAsync(
                     ordersId.Select(x => CreateStatus(x, OrderState.Cancel, userId)),
                     stoppingToken);
                 await _context.SaveChangesAsync(stoppingToken);
@@ -314,7 +314,7 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 throw new NullReferenceException();
             }
 
-            await _context.OrderStatuses.AddRangeAsync(
+            await _context.OrderStatus.AddRangeAsync(
                 ordersIds.Select(x => CreateStatus(x, to, userId)),
                 stoppingToken);
             await _context.SaveChangesAsync(stoppingToken);

@@ -10,6 +10,8 @@ namespace telmeRex.PostgreSQL.Restaurant.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.Sql("DROP FUNCTION get_stuck_orders; DROP FUNCTION get_commit_orders;");
+
             migrationBuilder.DropTable(
                 name: "allowed_restaurant");
 

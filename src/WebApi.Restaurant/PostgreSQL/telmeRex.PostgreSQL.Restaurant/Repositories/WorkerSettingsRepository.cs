@@ -20,4 +20,13 @@ public class WorkerSettingsRepository : IWorkerSettingsRepository
     {
         return _context.WorkerSettings.FirstOrDefaultAsync(x => x.Name.ToLower() == name.ToLower(), ct);
     }
+
+    public Task UpdateLastNextDatetimeAsync(int id, DateTime lastRunAt, DateTime nextRunAt, CancellationToken ct = default)
+    {
+        return _context.WorkerSettings
+            .Where(x => x.Id == id)
+            .ExecuteUpdateAsync(x => x
+                .SetProperty(w => w.LastRunAt, lastRunAt)
+                .SetProperty(w => w.NextRunAt, nextRunAt), ct);
+    }
 }

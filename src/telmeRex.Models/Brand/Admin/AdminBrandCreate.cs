@@ -1,0 +1,6 @@
+namespace telmeRex.Models.Brand.Admin;
+
+public class AdminBrandCreate
+{
+    public string Title { get; set; }
+}

@@ -1,0 +1,17 @@
+using telmeRex.Models.Category.Common;
+
+namespace telmeRex.Models.Category.Restaurant;
+
+public class RestaurantCategoryDto
+{
+    public Guid Id { get; set; }
+    public Guid MenuId { get; set; }
+    public string Title { get; set; }
+    public string Description { get; set; }
+    public string Code { get; set; }
+    public int? Sort { get; set; }
+    public List<CategorySchedule> Schedule { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public DateTime UpdatedAt { get; set; }
+    public bool IsDeleted { get; set; }
+}

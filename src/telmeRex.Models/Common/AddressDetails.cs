@@ -1,0 +1,5 @@
+namespace telmeRex.Models.Common;
+
+public class AddressDetails
+{
+}

@@ -1,0 +1,3 @@
+namespace telmeRex.Models.Common;
+
+public record ZonePoint(double Lng, double Lat);

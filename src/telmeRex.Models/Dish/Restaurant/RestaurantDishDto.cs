@@ -1,0 +1,19 @@
+namespace telmeRex.Models.Dish.Restaurant;
+
+public class RestaurantDishDto
+{
+    public Guid Id { get; set; }
+    public Guid MenuId { get; set; }
+    public string Title { get; set; }
+    public string Description { get; set; }
+    public int Price { get; set; }
+    public string Image { get; set; }
+    public bool IsAddition { get; set; }
+    public bool IsHidden { get; set; }
+    public Guid[] Categories { get; set; }
+    public Guid[] Params { get; set; }
+    public Guid[] Additions { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public DateTime UpdatedAt { get; set; }
+    public bool IsDeleted { get; set; }
+}

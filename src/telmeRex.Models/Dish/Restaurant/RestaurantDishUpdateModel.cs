@@ -1,0 +1,5 @@
+namespace telmeRex.Models.Dish.Restaurant;
+
+public class RestaurantDishUpdateModel : RestaurantDishCreateModel
+{
+}

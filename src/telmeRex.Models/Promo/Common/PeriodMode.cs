@@ -1,0 +1,8 @@
+namespace telmeRex.Models.Promo.Common;
+
+public enum PeriodMode
+{
+    None,
+    Permanent,
+    Period
+}

@@ -1,0 +1,6 @@
+namespace telmeRex.Models.Promo.Common;
+
+public class PromoConditionData
+{
+    public int MinOrderSum { get; set; }
+}

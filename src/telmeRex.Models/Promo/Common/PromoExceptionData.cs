@@ -1,0 +1,5 @@
+namespace telmeRex.Models.Promo.Common;
+
+public class PromoExceptionData
+{
+}

@@ -1,0 +1,5 @@
+namespace telmeRex.Models.Restaurant.Admin;
+
+public class AdminRestaurantsSettingsModel : AdminRestaurantSettingsModel
+{
+}

@@ -1,0 +1,7 @@
+namespace telmeRex.Models.Restaurant.Common;
+
+public class CommonRestaurantTakeAwaySettings
+{
+    public int TakeAwayPreparationTime { get; set; }
+    public int TakeAwayMinOrderSum { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace telmeRex.Models.Restaurant.Common;
+
+public enum DeliveryType
+{
+    Delivery,
+    TakeAway
+}

@@ -1,0 +1,5 @@
+namespace telmeRex.Models.Restaurant.Common;
+
+public class EmailDeliverySettingsBase
+{
+}

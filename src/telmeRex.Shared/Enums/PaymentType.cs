@@ -1,0 +1,7 @@
+namespace telmeRex.Shared.Enums;
+
+public enum PaymentType
+{
+    Offline,
+    CloudPayments
+}
