@@ -1,5 +1,7 @@
+using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using telmeRex.Models.Promo.Common;
 using telmeRex.PostgreSQL.Restaurant.Models;
 
 namespace telmeRex.PostgreSQL.Restaurant.Configuration;
@@ -19,10 +21,12 @@ public class PromoModelConfiguration : IEntityTypeConfiguration<Promo>
         builder.Property(e => e.DateFrom).HasColumnType("timestamp with time zone").HasColumnName("date_from");
         builder.Property(e => e.DateTo).HasColumnType("timestamp with time zone").HasColumnName("date_to");
         builder.Property(e => e.Type).HasColumnName("type");
-        builder.OwnsOne(e => e.TypeData, b => b.ToJson("type_data"));
+        builder.Property(e => e.TypeData).HasColumnType("jsonb").HasColumnName("type_data")
+            .HasConversion(v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null), v => JsonSerializer.Deserialize<PromoTypeData>(v, (JsonSerializerOptions)null));
         builder.Property(e => e.Distributing).HasColumnName("distributing");
         builder.Property(e => e.ConditionType).HasColumnName("condition_type");
-        builder.OwnsOne(e => e.ConditionData, b => b.ToJson("condition_data"));
+        builder.Property(e => e.ConditionData).HasColumnType("jsonb").HasColumnName("condition_data")
+            .HasConversion(v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null), v => JsonSerializer.Deserialize<PromoConditionData>(v, (JsonSerializerOptions)null));
         builder.Property(e => e.ExceptionType).HasColumnName("exception_type");
         builder.OwnsOne(e => e.ExceptionData, b => b.ToJson("exception_data"));
         builder.Property(e => e.IsDeleted).HasDefaultValue(false).HasColumnName("is_deleted");
