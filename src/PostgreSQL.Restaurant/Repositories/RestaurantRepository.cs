@@ -434,7 +434,7 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
             return _context.Restaurant
                 .Where(x => x.Ratings.Any(r => r.CreatedAt >= lastUpdated || r.UpdatedAt >= lastUpdated))
                 .ExecuteUpdateAsync(x => x
-                    .SetProperty(r => r.AvgRating, r => (float)r.Ratings.Average(v => v.Value)), ct);
+                    .SetProperty(r => r.AvgRating, r => (float)_context.Rating.Where(v => v.RestaurantId == r.Id).Average(v => v.Value)), ct);
         }
 
         public Task<int> UpdateAveragePriceAsync(DateTime lastUpdated, DateTime dateFrom, CancellationToken ct = default)
@@ -443,9 +443,9 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 .Where(m => !m.IsDeleted && m.IsActive && m.DateFrom <= dateFrom && (m.DateTo == null || m.DateTo > dateFrom));
 
             return _context.Restaurant
-                .Where(r => menus.Any(m => m.RestaurantId == r.Id
-                                           && (m.UpdatedAt >= lastUpdated
-                                               || m.Categories.Any(c => c.DishCategories.Any(dc => dc.Dish.UpdatedAt >= lastUpdated)))))
+                .Where(r => menus.Where(m => m.RestaurantId == r.Id).OrderByDescending(m => m.DateFrom).Take(1)
+                    .Any(m => m.UpdatedAt >= lastUpdated
+                              || m.Categories.Any(c => c.DishCategories.Any(dc => dc.Dish.UpdatedAt >= lastUpdated))))
                 .ExecuteUpdateAsync(x => x
                     .SetProperty(r => r.AvgPrice, r => (int)Math.Round(_context.Dish
                         .Where(d => !d.IsDeleted && !d.IsHidden && !d.IsAddition
