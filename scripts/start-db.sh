@@ -4,7 +4,7 @@
 set -e
 SUDO=""; AS_POSTGRES="runuser -u postgres --"
 [ "$(id -u)" -eq 0 ] || { SUDO="sudo"; AS_POSTGRES="sudo -u postgres"; }
-if [ ! -f /usr/share/postgresql/15/extension/postgis.control ]; then
+if [ ! -f /usr/lib/postgresql/15/lib/postgis-3.so ] || [ ! -f /usr/share/postgresql/15/extension/postgis.control ]; then
     $SUDO apt-get update -qq
     DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y -qq postgresql-15 postgresql-15-postgis-3 >/dev/null
 fi
