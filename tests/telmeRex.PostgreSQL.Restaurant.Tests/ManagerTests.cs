@@ -25,12 +25,9 @@ public class ManagerTests(DbFixture fixture)
         Assert.True(await repo.IsManagerExistAsync(Guid.NewGuid(), name));
         Assert.True(await repo.IsManagerExistAsync(name));
 
-        var link = await context.RestaurantManager.AsTracking().FirstAsync(x => x.RestaurantId == b.Id);
-        link.BrandId = b.BrandId;
-        await context.SaveChangesAsync();
         async Task<int> Count(Guid? brandId, Guid? restaurantId) => (await repo.GetManagersAsync(new AdminManagerPageFilter
             { BrandId = brandId, RestaurantId = restaurantId, Page = 1, Count = 10 })).Total;
-        Assert.Equal(1, await Count(b.BrandId, null));
+        Assert.Equal((1, 1, 0), (await Count(b.BrandId, null), await Count(a.BrandId, a.Id), await Count(c.BrandId, null)));
 
         foreach (var ids in new[] { new[] { a.Id, c.Id }, [b.Id, c.Id] })
         {
@@ -44,6 +41,7 @@ public class ManagerTests(DbFixture fixture)
         Assert.Equal(new[] { b.Id, c.Id }.Order(), manager.RestaurantManagers.Where(x => !x.IsDeleted).Select(x => x.RestaurantId).Order());
         Assert.Equal(3, manager.RestaurantManagers.Count);
         Assert.Equal((0, 1), (await Count(null, a.Id), await Count(null, c.Id)));
+        Assert.Equal((0, 1, 1), (await Count(a.BrandId, null), await Count(b.BrandId, b.Id), await Count(c.BrandId, null)));
 
         Assert.True(await repo.DeleteManagerAsync(manager));
         Assert.Null(await repo.GetManagerAsync(created.Id, false));

@@ -19,6 +19,7 @@ public class ManagerRepository : IManagerRepository
 
     public async Task<Manager?> CreateManagerAsync(AdminManagerCreateModel model)
     {
+        var brandIds = await _context.Restaurant.Where(x => model.Restaurants.Contains(x.Id)).ToDictionaryAsync(x => x.Id, x => (Guid?)x.BrandId);
         var dbModel = new Manager
         {
             UserId = model.UserId,
@@ -28,7 +29,7 @@ public class ManagerRepository : IManagerRepository
             LastName = model.LastName,
             Role = Role.Manager,
             RestaurantManagers =
-                model.Restaurants.Select(x => new RestaurantManager { RestaurantId = x }).ToHashSet()
+                model.Restaurants.Select(x => new RestaurantManager { RestaurantId = x, BrandId = brandIds.GetValueOrDefault(x) }).ToHashSet()
         };
 
         await _context.AddAsync(dbModel);
@@ -65,6 +66,7 @@ public class ManagerRepository : IManagerRepository
     {
         var restaurantsToAdd = model.Restaurants
             .Where(x => !existedManager.RestaurantManagers.Select(rm => rm.RestaurantId).Contains(x));
+        var brandIds = await _context.Restaurant.Where(x => model.Restaurants.Contains(x.Id)).ToDictionaryAsync(x => x.Id, x => (Guid?)x.BrandId);
 
         var now = DateTime.UtcNow;
 
@@ -88,7 +90,7 @@ public class ManagerRepository : IManagerRepository
 
         await _context.RestaurantManager.AddRangeAsync(restaurantsToAdd.Select(x => new RestaurantManager
             {
-                ManagerId = existedManager.Id, RestaurantId = x,
+                ManagerId = existedManager.Id, RestaurantId = x, BrandId = brandIds.GetValueOrDefault(x),
             }));
         
         await _context.SaveChangesAsync();
