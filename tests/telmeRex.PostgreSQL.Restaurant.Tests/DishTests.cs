@@ -14,7 +14,7 @@ public class DishTests(DbFixture fixture)
     public async Task AdminCreateListUpdateImagesAndDelete()
     {
         await using var context = fixture.CreateContext();
-        var (menu, first, dishes) = await Seed.MenuAsync(context, (await Seed.RestaurantAsync(context)).Id, ("A1", 50));
+        var (menu, first, dishes) = await Seed.MenuAsync(context, (await Seed.RestaurantAsync(context)).Id, ("A1", 50), ("A2", 60));
         var second = new Category { MenuId = menu.Id, Title = "Second" };
         var third = new Category { MenuId = menu.Id, Title = "Third" };
         context.AddRange(second, third);
@@ -22,20 +22,21 @@ public class DishTests(DbFixture fixture)
         var repository = new DishRepository(context, DbFixture.Images);
         var dish = await repository.CreateDishAsync(new RestaurantDishCreateModel
         {
-            Title = "Pelmeni", Price = 500, Categories = [first.Id, second.Id], Additions = [dishes[0].Id],
+            Title = "Pelmeni", Price = 500, Categories = [first.Id, second.Id], Additions = [dishes[0].Id, dishes[1].Id],
             Params = [new() { Param = "Вес", Value = "300" }]
         });
 
         var dto = Assert.Single((await repository.GetDishesAsync(1, 10, menu.Id, second.Id, "PELM")).Items);
         Assert.Equal((dish.Id, "https://img/dish_logo_default.png"), (dto.Id, dto.Image));
         Assert.Equal(new[] { first.Id, second.Id }.Order(), dto.Categories.Order());
+        Assert.Equal(dishes.Select(x => x.Id).Order(), dto.Additions.Order());
         Assert.Empty((await repository.GetDishesAsync(1, 10, menu.Id, third.Id, null)).Items);
 
         await using var host = fixture.CreateContext();
         repository = new DishRepository(host, DbFixture.Images);
         var tracked = (await repository.GetDishAsync(dish.Id, tracking: true))!;
         var kept = tracked.DishCategories.Single(x => x.CategoryId == second.Id).Id;
-        Assert.Equal((dishes[0].Id, "300"), (tracked.Additions.Single().DishId, tracked.DishParams.Single().Value));
+        Assert.Equal((2, "300"), (tracked.Additions.Count, tracked.DishParams.Single().Value));
         await repository.UpdateDishAsync(tracked, new RestaurantDishUpdateModel
             { Title = "Pelmeni 2", Price = 600, Categories = [second.Id, third.Id], Params = [new() { Param = "Ккал", Value = "900" }] });
         await repository.SaveDishImageAsync(tracked, "p.png");

@@ -25,7 +25,7 @@ public static class RestaurantMapper
             MenuId = menuId,
             Categories = dish.DishCategories.Select(x=>x.CategoryId).ToArray(),
             Params = dish.DishParams.Select(x=>x.Id).ToArray(),
-            Additions = dish.DishAdditions.Select(x=>x.Id).ToArray(),
+            Additions = dish.Additions.Select(x=>x.DishId).ToArray(),
             CreatedAt = dish.CreatedAt,
             UpdatedAt = dish.UpdatedAt,
             IsDeleted = dish.IsDeleted

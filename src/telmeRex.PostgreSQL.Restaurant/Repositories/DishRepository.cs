@@ -33,7 +33,7 @@ public class DishRepository: IDishRepository
     {
         var dishQuery = _context.Dish!.AsSingleQuery()
             .Include(x=>x.DishParams)
-            .Include(x=>x.DishAdditions)
+            .Include(x=>x.Additions)
             .Include(x=>x.DishCategories)
             .ThenInclude(x=>x.Category)
             .Where(x => !x.IsDeleted && x.DishCategories.Any(d=>d.Category.MenuId == menuId));
