@@ -48,11 +48,13 @@ public class OrderProcessingTests(DbFixture fixture)
         await locker.Database.ExecuteSqlAsync(
             $"SELECT id FROM \"order\" WHERE id IN ({lockedAccepted}, {lockedDraft}) FOR UPDATE");
         await using var context = fixture.CreateContext();
+        await context.Order.Where(x => x.Id == draft).ExecuteUpdateAsync(x => x.SetProperty(o => o.UpdatedAt, DateTime.UtcNow.AddHours(-2)));
         var repository = new OrderRepository(context);
 
         var processing = await repository.SetAcceptedOrdersToProcessingAsync(Worker, 1000).WaitAsync(TimeSpan.FromSeconds(10));
-        var cleared = await repository.ClearDraftOrdersAsync(1000, 0).WaitAsync(TimeSpan.FromSeconds(10));
+        var cleared = await repository.ClearDraftOrdersAsync(1000, 3600).WaitAsync(TimeSpan.FromSeconds(10));
         await transaction.RollbackAsync();
+        await repository.ClearDraftOrdersAsync(1000, 3600);
 
         Assert.Contains(processing, o => o.Id == accepted);
         Assert.DoesNotContain(processing, o => o.Id == lockedAccepted);
@@ -110,9 +112,10 @@ public class OrderProcessingTests(DbFixture fixture)
         Assert.Equal([OrderState.PaymentProcessing, OrderState.Sent, OrderState.Sending],
             new[] { awaiting, sending, fresh }.Select(id => (OrderState)orders.Single(o => o.Id == id).Status));
         Assert.Contains(orders.Single(o => o.Id == sending).OrderStatuses, s => s.Status == (byte)OrderState.Sent && s.CreatedBy == Worker);
+        Assert.Contains(orders.Single(o => o.Id == awaiting).OrderStatuses, s => s.Message == OrderState.PaymentProcessing.GetEnumDescription());
 
-        Assert.Contains(sent, await repository.SelectCommitOrdersIdsAsync(1000, Worker));
-        Assert.DoesNotContain(sent, await repository.SelectCommitOrdersIdsAsync(1000, Worker));
+        Assert.Equal(new[] { sending, sent }.Order(), (await repository.SelectCommitOrdersIdsAsync(1000, Worker)).Intersect([sending, sent]).Order());
+        Assert.Empty((await repository.SelectCommitOrdersIdsAsync(1000, Worker)).Intersect([sending, sent]));
         Assert.NotNull((await repository.SelectOrdersAsync([sent])).Single().CommitAt);
     }
 

@@ -497,7 +497,7 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
             var orders = _context.Order
                 .AsTracking()
                 .OrderBy(x => x.UpdatedAt)
-                .Where(x => x.Status == (byte)OrderState.Draft)
+                .Where(x => x.Status == (byte)OrderState.Draft && x.UpdatedAt < DateTime.UtcNow.AddSeconds(-olderThan))
                 .Take(limit);
 
             if (_context.Database.IsNpgsql())

@@ -747,8 +747,8 @@ RETURNS SETOF ""order"" LANGUAGE sql AS $$
                       < now() - make_interval(secs => p_sending_timeout))
         FOR UPDATE SKIP LOCKED
     ), statuses AS (
-        INSERT INTO order_status (order_id, status, created_by)
-        SELECT id, new_status, p_user_id FROM stuck
+        INSERT INTO order_status (order_id, status, message, created_by)
+        SELECT id, new_status, CASE WHEN new_status = p_new_payment_status THEN 'Оплата' ELSE 'Отправлен' END, p_user_id FROM stuck
     )
     UPDATE ""order"" o SET status = stuck.new_status, updated_at = now()
     FROM stuck WHERE o.id = stuck.id
