@@ -18,22 +18,33 @@ public class AverageAndSyncTests(DbFixture fixture)
         var changed = await Seed.RestaurantAsync(context, r => r.Ratings.Add(Rating(r, 2, Old)));
         var same = await Seed.RestaurantAsync(context, r => r.Ratings.Add(Rating(r, 4, Old)));
         changed.Ratings.Add(Rating(changed, 5, null));
+        var older = await Seed.MenuAsync(context, changed.Id, ("f", 700));
+        older.Menu.DateFrom = DateTime.UtcNow.AddDays(-2);
         var menu = await Seed.MenuAsync(context, changed.Id, ("a", 100), ("b", 202), ("c", 1000), ("d", 1000));
         (menu.Dishes[2].IsHidden, menu.Dishes[3].IsAddition) = (true, true);
-        var oldMenu = await Seed.MenuAsync(context, same.Id, ("a", 100));
-        (oldMenu.Menu.UpdatedAt, oldMenu.Dishes[0].UpdatedAt) = (Old, Old);
-        (await Seed.MenuAsync(context, same.Id, ("b", 300))).Menu.DateFrom = DateTime.UtcNow.AddDays(-2);
+        var extra = new Category { Menu = menu.Menu, Title = "Extra" };
+        extra.DishCategories.Add(new DishCategory { Category = extra, Dish = new Dish { Title = "e", Code = "e", Price = 499 } });
+        context.Add(extra);
+        await Seed.MenuAsync(context, same.Id, ("a", 100));
         await context.SaveChangesAsync();
         var restaurants = new RestaurantRepository(context, DbFixture.Images);
+        var menus = new MenuRepository(context);
 
         Assert.Equal(1, await restaurants.UpdateAverageRatingAsync(lastUpdated));
-        Assert.Equal(2, await new MenuRepository(context).UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow));
-        Assert.Equal(1, await restaurants.UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow));
+        Assert.Equal(3, await menus.UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow));
+        Assert.Equal(2, await restaurants.UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow));
+        Assert.Equal([(3.5f, 267), (0f, 100)], (await restaurants.GetRestaurantsAsync([changed.Id, same.Id]))
+            .OrderBy(x => x.Id == same.Id).Select(x => (x.AvgRating, x.AvgPrice)));
 
-        var menus = await context.Menu.Where(x => x.Id == menu.Menu.Id || x.Id == oldMenu.Menu.Id).ToListAsync();
-        Assert.Equal([151, 0], menus.OrderBy(x => x.Id == oldMenu.Menu.Id).Select(x => x.AvgPrice));
-        var result = await restaurants.GetRestaurantsAsync([changed.Id, same.Id]);
-        Assert.Equal([(3.5f, 151), (0f, 0)], result.OrderBy(x => x.Id == same.Id).Select(x => (x.AvgRating, x.AvgPrice)));
+        lastUpdated = DateTime.UtcNow;
+        await new CategoryRepository(context).DeleteCategoryAsync((await new CategoryRepository(context).GetCategoryAsync(extra.Id, true))!);
+        Assert.Equal((1, 1), (await menus.UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow), await restaurants.UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow)));
+        Assert.Equal((151, 151), ((await context.Menu.SingleAsync(x => x.Id == menu.Menu.Id)).AvgPrice, (await context.Restaurant.SingleAsync(x => x.Id == changed.Id)).AvgPrice));
+
+        lastUpdated = DateTime.UtcNow;
+        await menus.DeleteMenuAsync(await menus.GetMenuAsync(menu.Menu.Id, true));
+        Assert.Equal(1, await restaurants.UpdateAveragePriceAsync(lastUpdated, DateTime.UtcNow));
+        Assert.Equal(700, (await context.Restaurant.SingleAsync(x => x.Id == changed.Id)).AvgPrice);
     }
 
     [Fact]

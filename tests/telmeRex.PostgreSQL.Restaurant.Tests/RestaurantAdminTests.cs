@@ -109,6 +109,8 @@ public class RestaurantAdminTests(DbFixture fixture)
         Assert.True(await repo.IsScheduleIntersectionAsync(r.Id, null, null, T(17), T(20), [2, 5]));
         Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, null, null, T(17), T(20), [4]));
         Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, null, null, T(18), T(20), [1]));
+        Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, mon, null, T(12), T(14), [3]));
+        Assert.True(await repo.IsScheduleIntersectionAsync(r.Id, null, mon, T(12), T(14), [1]));
 
         Assert.True(await repo.IsInsideScheduleAsync(r.Id, mon));
         Assert.False(await repo.IsInsideScheduleAsync(r.Id, mon.AddHours(7)));

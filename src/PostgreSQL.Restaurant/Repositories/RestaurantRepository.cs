@@ -361,8 +361,8 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 .AnyAsync(x => x.RestaurantId == restaurantId
                                && x.Days.Any(d => days.Contains(d))
                                && !x.IsDeleted
-                               && (!x.DateFrom.HasValue || (dateFrom.HasValue && x.DateFrom.Value.Date <= dateTo!.Value.Date))
-                               && (!x.DateTo.HasValue || (dateTo.HasValue && x.DateTo.Value.Date >= dateFrom!.Value.Date))
+                               && (!x.DateFrom.HasValue || (dateTo.HasValue && x.DateFrom.Value.Date <= dateTo!.Value.Date))
+                               && (!x.DateTo.HasValue || (dateFrom.HasValue && x.DateTo.Value.Date >= dateFrom!.Value.Date))
                                && x.TimeFrom < timeTo
                                && x.TimeTo > timeFrom);
         }
@@ -443,9 +443,10 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 .Where(m => !m.IsDeleted && m.IsActive && m.DateFrom <= dateFrom && (m.DateTo == null || m.DateTo > dateFrom));
 
             return _context.Restaurant
-                .Where(r => menus.Where(m => m.RestaurantId == r.Id).OrderByDescending(m => m.DateFrom).Take(1)
+                .Where(r => _context.Menu.Where(m => m.RestaurantId == r.Id)
                     .Any(m => m.UpdatedAt >= lastUpdated
-                              || m.Categories.Any(c => c.DishCategories.Any(dc => dc.Dish.UpdatedAt >= lastUpdated))))
+                              || m.Categories.Any(c => c.UpdatedAt >= lastUpdated
+                                  || c.DishCategories.Any(dc => dc.UpdatedAt >= lastUpdated || dc.Dish.UpdatedAt >= lastUpdated))))
                 .ExecuteUpdateAsync(x => x
                     .SetProperty(r => r.AvgPrice, r => (int)Math.Round(_context.Dish
                         .Where(d => !d.IsDeleted && !d.IsHidden && !d.IsAddition

@@ -167,7 +167,8 @@ public class MenuRepository : IMenuRepository
         return _context.Menu
             .Where(m => !m.IsDeleted && m.IsActive && m.DateFrom <= dateFrom && (m.DateTo == null || m.DateTo > dateFrom)
                         && (m.UpdatedAt >= lastUpdated
-                            || m.Categories.Any(c => c.DishCategories.Any(dc => dc.Dish.UpdatedAt >= lastUpdated))))
+                            || m.Categories.Any(c => c.UpdatedAt >= lastUpdated
+                                || c.DishCategories.Any(dc => dc.UpdatedAt >= lastUpdated || dc.Dish.UpdatedAt >= lastUpdated))))
             .ExecuteUpdateAsync(x => x
                 .SetProperty(m => m.AvgPrice, m => (int)Math.Round(_context.Dish
                     .Where(d => !d.IsDeleted && !d.IsHidden && !d.IsAddition
