@@ -109,7 +109,9 @@ public class RestaurantAdminTests(DbFixture fixture)
         Assert.True(await repo.IsScheduleIntersectionAsync(r.Id, null, null, T(17), T(20), [2, 5]));
         Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, null, null, T(17), T(20), [4]));
         Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, null, null, T(18), T(20), [1]));
-        Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, mon, null, T(12), T(14), [3]));
+        Assert.True(await repo.IsScheduleIntersectionAsync(r.Id, mon, null, T(12), T(14), [3]));
+        Assert.True(await repo.IsScheduleIntersectionAsync(r.Id, null, mon, T(12), T(14), [3]));
+        Assert.False(await repo.IsScheduleIntersectionAsync(r.Id, mon.AddDays(2), null, T(12), T(14), [3]));
         Assert.True(await repo.IsScheduleIntersectionAsync(r.Id, null, mon, T(12), T(14), [1]));
 
         Assert.True(await repo.IsInsideScheduleAsync(r.Id, mon));

@@ -361,8 +361,8 @@ namespace telmeRex.PostgreSQL.Restaurant.Repositories
                 .AnyAsync(x => x.RestaurantId == restaurantId
                                && x.Days.Any(d => days.Contains(d))
                                && !x.IsDeleted
-                               && (!x.DateFrom.HasValue || (dateTo.HasValue && x.DateFrom.Value.Date <= dateTo!.Value.Date))
-                               && (!x.DateTo.HasValue || (dateFrom.HasValue && x.DateTo.Value.Date >= dateFrom!.Value.Date))
+                               && (!x.DateFrom.HasValue || !dateTo.HasValue || x.DateFrom.Value.Date <= dateTo!.Value.Date)
+                               && (!x.DateTo.HasValue || !dateFrom.HasValue || x.DateTo.Value.Date >= dateFrom!.Value.Date)
                                && x.TimeFrom < timeTo
                                && x.TimeTo > timeFrom);
         }
