@@ -41,12 +41,12 @@ public class MenuTests(DbFixture fixture)
     {
         await using var context = fixture.CreateContext();
         var restaurant = await Seed.RestaurantAsync(context);
-        (string, string, string, int)[] rows = [("Soups", "Borsch", "B1", 300), ("Salads", "Olivier", "O1", 250), ("Soups", "Shchi", "S1", 280)];
+        (string Category, string Title, string Code, int Price)[] rows = [("Soups", "Borsch", "B1", 300), ("Salads", "Olivier", "O1", 250), ("Soups", "Shchi", "S1", 280)];
 
         var imported = await new MenuRepository(context).ImportMenuAsync(rows.Select(x => new RestaurantMenuImportItem
         {
-            DateFrom = Day, Category = x.Item1, DishTitle = x.Item2, DishStructure = x.Item2 + " beet", DishCode = x.Item3,
-            DishPrice = x.Item4, DishParams = [("Ккал", "120")]
+            DateFrom = Day, Category = x.Category, DishTitle = x.Title, DishStructure = x.Title + " beet", DishCode = x.Code,
+            DishPrice = x.Price, DishParams = [("Ккал", "120")]
         }).ToArray(), restaurant.Id);
 
         var menu = await fixture.CreateContext().Menu.Where(x => x.Id == imported.Id)

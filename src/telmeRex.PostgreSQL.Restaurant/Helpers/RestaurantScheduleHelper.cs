@@ -8,7 +8,7 @@ public static class RestaurantScheduleHelper
     public static IEnumerable<CustomerRestaurantScheduleDto> GroupForCustomer(IEnumerable<RestaurantSchedule> schedules)
     {
         return schedules
-            .SelectMany(d => d.Days, (x, d) => new
+            .SelectMany(x => x.Days, (x, d) => new
             {
                x,
                d

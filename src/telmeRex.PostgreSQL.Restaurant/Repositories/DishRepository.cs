@@ -323,7 +323,7 @@ public class DishRepository: IDishRepository
     private Task AddDishCategories(IEnumerable<DishCategory> existedDishCategories,
         IEnumerable<Guid> newDishCategories, Guid dishId)
     {
-        var deletedCategories = newDishCategories
+        var addedCategories = newDishCategories
             .GroupJoin(existedDishCategories,
                 updatedCategories => updatedCategories,
                 existedCategories => existedCategories.CategoryId,
@@ -334,7 +334,7 @@ public class DishRepository: IDishRepository
             .Select(b => b.b.updatedCategories)
             .ToList();
         
-        return _context.DishCategory!.AddRangeAsync(deletedCategories.Select(x => new DishCategory
+        return _context.DishCategory!.AddRangeAsync(addedCategories.Select(x => new DishCategory
         {
             DishId = dishId,
             CategoryId = x,

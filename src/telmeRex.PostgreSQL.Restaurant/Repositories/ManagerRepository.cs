@@ -70,17 +70,17 @@ public class ManagerRepository : IManagerRepository
 
         var now = DateTime.UtcNow;
 
-        foreach (var packageInfo in existedManager.RestaurantManagers
+        foreach (var restaurantManager in existedManager.RestaurantManagers
                      .Where(x => !model.Restaurants.Contains(x.RestaurantId)))
         {
-            packageInfo.IsDeleted = true;
-            packageInfo.UpdatedAt = now;
+            restaurantManager.IsDeleted = true;
+            restaurantManager.UpdatedAt = now;
         }
 
-        foreach (var packageInfo in existedManager.RestaurantManagers.Where(x => model.Restaurants.Contains(x.RestaurantId)))
+        foreach (var restaurantManager in existedManager.RestaurantManagers.Where(x => model.Restaurants.Contains(x.RestaurantId)))
         {
-            packageInfo.IsDeleted = false;
-            packageInfo.UpdatedAt = now;
+            restaurantManager.IsDeleted = false;
+            restaurantManager.UpdatedAt = now;
         }
 
         existedManager.LastName = model.LastName;
@@ -104,10 +104,10 @@ public class ManagerRepository : IManagerRepository
         manager.IsDeleted = true;
         manager.UpdatedAt = now;
 
-        foreach (var packageInfo in manager.RestaurantManagers.Where(x => !x.IsDeleted))
+        foreach (var restaurantManager in manager.RestaurantManagers.Where(x => !x.IsDeleted))
         {
-            packageInfo.IsDeleted = true;
-            packageInfo.UpdatedAt = now;
+            restaurantManager.IsDeleted = true;
+            restaurantManager.UpdatedAt = now;
         }
         
         return await _context.SaveChangesAsync() > 0;

@@ -125,8 +125,8 @@ public class MenuRepository : IMenuRepository
                     Price = item.DishPrice,
                     DishParams = item.DishParams.Select(x => new DishParam
                     {
-                        Param = x.Item1,
-                        Value = x.Item2
+                        Param = x.Param,
+                        Value = x.Value
                     }).ToArray()
                 }
             });
@@ -179,12 +179,12 @@ public class MenuRepository : IMenuRepository
 
     public async Task<List<Menu>> SelectActiveMenusAsync(IReadOnlyCollection<Guid> restaurantIds, CancellationToken cancellationToken)
     {
-        var menu = await _context.Menu
+        var menus = await _context.Menu
             .OrderByDescending(x => x.DateFrom)
             .Where(x => restaurantIds.Contains(x.RestaurantId) && !x.IsDeleted && x.IsActive && x.DateFrom < DateTime.UtcNow)
             .ToListAsync(cancellationToken);
 
-        return menu;
+        return menus;
     }
 
     public void ChangeMenuDateToAsync(Menu menu, DateTime to)

@@ -8,5 +8,5 @@ public class RestaurantMenuImportItem
     public string DishStructure { get; set; }
     public string DishCode { get; set; }
     public int DishPrice { get; set; }
-    public List<(string, string)> DishParams { get; set; } = new();
+    public List<(string Param, string Value)> DishParams { get; set; } = new();
 }
