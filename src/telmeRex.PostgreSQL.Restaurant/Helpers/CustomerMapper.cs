@@ -104,7 +104,7 @@ public static class CustomerMapper
       },
       OrderStatus = new CustomerOrderStatusOrderDto
       {
-        Status = (int)order.Status,
+        Status = order.Status,
         Message = ((OrderState)order.Status).GetEnumDescription()
       },
       DeliveryTime = order.Zone.DeliveryTime,

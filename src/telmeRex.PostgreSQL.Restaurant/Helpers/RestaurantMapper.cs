@@ -13,7 +13,7 @@ public static class RestaurantMapper
     /// </summary>
     public static IQueryable<RestaurantDishDto> MapDishToDto(this IQueryable<Dish> dishes, Guid menuId, string url)
     {
-        var x = dishes.Select(dish => new RestaurantDishDto
+        return dishes.Select(dish => new RestaurantDishDto
         {
             Id = dish.Id,
             Title = dish.Title,
@@ -30,8 +30,6 @@ public static class RestaurantMapper
             UpdatedAt = dish.UpdatedAt,
             IsDeleted = dish.IsDeleted
         });
-
-        return x;
     }
 
     /// <summary>
@@ -40,7 +38,7 @@ public static class RestaurantMapper
     public static IQueryable<RestaurantCategoryDto> MapCategoryToDto(
         this IQueryable<Models.Category> categories)
     {
-        var x = categories.Select(category => new RestaurantCategoryDto
+        return categories.Select(category => new RestaurantCategoryDto
         {
             Id = category.Id,
             MenuId = category.MenuId,
@@ -53,8 +51,6 @@ public static class RestaurantMapper
             UpdatedAt = category.UpdatedAt,
             IsDeleted = category.IsDeleted
         });
-
-        return x;
     }
 
     /// <summary>
@@ -62,7 +58,7 @@ public static class RestaurantMapper
     /// </summary>
     public static IQueryable<RestaurantMenuDto> MapMenuToDto(this IQueryable<Models.Menu> menus)
     {
-        var x = menus.Select(menu => new RestaurantMenuDto
+        return menus.Select(menu => new RestaurantMenuDto
         {
             Id = menu.Id,
             Restaurant = new RestaurantRestMenuDto
@@ -79,8 +75,6 @@ public static class RestaurantMapper
             UpdatedAt = menu.UpdatedAt,
             IsDeleted = menu.IsDeleted
         });
-
-        return x;
     }
 
     public static IQueryable<RestaurantPromoDto> MapPromoToDto(this IQueryable<Promo> query)

@@ -84,16 +84,16 @@ public class PromoRepository : IPromoRepository
 
         if (filter.ProductTypes.Count > 0)
         {
-            var restaurantIds = new List<Guid>();
+            var promoIds = new List<Guid>();
             foreach (var productType in filter.ProductTypes)
             {
-                restaurantIds.AddRange(source
+                promoIds.AddRange(source
                     .Where(x => x.ProductTypes.Contains((ProductType)productType))
                     .Select(x => x.Id)
                     .ToList());
             }
 
-            source = source.Where(promo => restaurantIds.Contains(promo.Id));
+            source = source.Where(promo => promoIds.Contains(promo.Id));
         }
 
         var result = RestaurantMapper.MapPromoToDto(source);
@@ -119,10 +119,9 @@ public class PromoRepository : IPromoRepository
         {
             try
             {
-                var promo = new Promo();
                 foreach (var restaurantId in model.RestaurantIds)
                 {
-                    promo = new Promo
+                    var promo = new Promo
                     {
                         RestaurantId = restaurantId,
                         DateFrom = model.DateFrom,

@@ -77,12 +77,12 @@ public class ZoneRepository : IZoneRepository
         var geometryFactory = new GeometryFactory();
         if (model.Coordinates.Length == 0)
         {
-            zone.Center = new NpgsqlTypes.NpgsqlCircle((double)model.Center.Lng, (double)model.Center.Lat,
-                (double)model.Center.Radius);
+            zone.Center = new NpgsqlTypes.NpgsqlCircle(model.Center.Lng, model.Center.Lat,
+                model.Center.Radius);
 
             var polygon =
                 geometryFactory.CreatePoint(
-                    new Coordinate((double)model.Center.Lng, (double)model.Center.Lat)).Buffer((double)model.Center.Radius);
+                    new Coordinate(model.Center.Lng, model.Center.Lat)).Buffer(model.Center.Radius);
 
             var polygonCoordinates = new List<Coordinate>();
             polygonCoordinates.AddRange(polygon.Coordinates.Select(coordinate =>
